@@ -1,0 +1,9 @@
+namespace Taltatec.Vanguard.ScanService.Events
+{
+    /// <summary>
+    /// Describes Scanners Changed event.
+    /// </summary>
+    public class ScannersChangedEvent
+    {
+    }
+}
