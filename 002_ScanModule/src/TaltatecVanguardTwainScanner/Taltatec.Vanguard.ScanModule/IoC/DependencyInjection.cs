@@ -39,7 +39,7 @@ namespace Taltatec.Vanguard.ScanModule.IoC
             Kernel.Bind<IImageCompressionService>().To<ImageCompressionService>();
             Kernel.Bind<IApiManager>().To<CrsApiManager>()
                 .WithPropertyValue("WebApiConfig", Kernel.Get<ScannerConfigurationHelper>().GetScannerServiceConfig())
-                .WithPropertyValue("СompressionService", Kernel.Get<IStreamCompressionService>());
+                .WithPropertyValue("CompressionService", Kernel.Get<IStreamCompressionService>());
             Kernel.Bind<ISeparatorRecognizer>().To<SeparatorRecognizer>();
             Kernel.Bind<IScannerTaskManager>().To<ScannerTaskManager>();
             Kernel.Bind<ITimersConfiguration>().To<ConfigurationHelper>();
