@@ -70,8 +70,7 @@ namespace Taltatec.Vanguard.ScanCommon.Helpers
                 }
             }
 
-            var result = new Bitmap(width, height, PixelFormat.Format24bppRgb);
-            result.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            var result = NewPage(image);
             using (var graphics = Graphics.FromImage(result))
             {
                 graphics.Clear(Color.White);
@@ -154,8 +153,7 @@ namespace Taltatec.Vanguard.ScanCommon.Helpers
 
         private static Bitmap WritePixels(byte[] pixels, int stride, Bitmap template)
         {
-            var result = new Bitmap(template.Width, template.Height, PixelFormat.Format24bppRgb);
-            result.SetResolution(template.HorizontalResolution, template.VerticalResolution);
+            var result = NewPage(template);
             var data = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             for (var y = 0; y < result.Height; y++)
             {
@@ -164,6 +162,17 @@ namespace Taltatec.Vanguard.ScanCommon.Helpers
 
             result.UnlockBits(data);
             return result;
+        }
+
+        private static Bitmap NewPage(Bitmap template)
+        {
+            var page = new Bitmap(template.Width, template.Height, PixelFormat.Format24bppRgb);
+            if (template.HorizontalResolution > 0 && template.VerticalResolution > 0)
+            {
+                page.SetResolution(template.HorizontalResolution, template.VerticalResolution);
+            }
+
+            return page;
         }
 
         private static bool[] Dark(byte[] pixels, int stride, int width, int height, int threshold)
