@@ -30,6 +30,7 @@ namespace Taltatec.Vanguard.Scan.Tests
             _process.OutputDataReceived += (s, e) => { lock (Lines) Lines.Add(e.Data); };
             _process.BeginOutputReadLine();
             WaitFor(() => Lines.Count > 0);
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ScannerConfigurationHelper.FileName));
             var helper = new ScannerConfigurationHelper();
             var configuration = helper.GetScannerServiceConfig();
             configuration.Server.BaseAddress = BaseAddress;

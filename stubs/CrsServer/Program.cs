@@ -95,7 +95,6 @@ namespace CrsServer
                     return null;
                 case "PUT api/scanners/{id}/status":
                     var update = JObject.Parse(json);
-                    Find(Scanners, id);
                     Scanners[id] = update["Status"].ToObject<ScannerStatus>();
                     if (update["TaskId"] != null)
                     {

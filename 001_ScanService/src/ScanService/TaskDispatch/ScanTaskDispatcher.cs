@@ -124,7 +124,7 @@ namespace Taltatec.Vanguard.ScanService.TaskDispatch
             {
                 _scanningInstanceManager.StartNewScanning(task, taskScanner, () =>
                 {
-                    _api.UpdateScanningStatuses(taskScanner.Id, ScannerStatus.Ready, task.ScannerTaskId, (task.ScannerTaskConfiguration.IsAdminSuspend && task.ScannerTaskConfiguration.IsInsertAction) ? ScannerTaskStatus.Suspended : ScannerTaskStatus.Complete, null, ScannerBatchStatus.Complete);
+                    _api.UpdateScanningStatuses(taskScanner.Id, ScannerStatus.Ready, task.ScannerTaskId, (task.ScannerTaskConfiguration.IsAdminSuspend && task.ScannerTaskConfiguration.IsInsertAction) ? ScannerTaskStatus.AdminSuspended : ScannerTaskStatus.Completed, null, ScannerBatchStatus.Complete);
 
                     // after task complete we should remove batches and pages without sync on server
                     _api.NotifyAboutAutoStopScan(task.ScannerTaskId);

@@ -1,0 +1,9 @@
+namespace Taltatec.Vanguard.ScanService.Presentation
+{
+    /// <summary>
+    /// A message shown to the user.
+    /// </summary>
+    public interface IMessageViewModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Taltatec.Vanguard.ScanService.Presentation
+{
+    public partial class MessageView
+    {
+        public MessageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

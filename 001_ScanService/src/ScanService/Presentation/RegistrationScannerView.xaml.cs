@@ -1,0 +1,10 @@
+namespace Taltatec.Vanguard.ScanService.Presentation
+{
+    public partial class RegistrationScannerView
+    {
+        public RegistrationScannerView()
+        {
+            InitializeComponent();
+        }
+    }
+}
