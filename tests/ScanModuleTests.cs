@@ -58,6 +58,25 @@ namespace Taltatec.Vanguard.Scan.Tests
         }
 
         [Fact]
+        public async Task SeparatorSheetsSplitDocumentsAndAreDropped()
+        {
+            using (var crs = new CrsStandIn())
+            {
+                Pages.Feeder("Scanner1", Pages.Page(), Pages.Page("SEPARATOR"), Pages.Page(), Pages.Page());
+                var taskId = await AddTask(crs, "Scanner1");
+                var settings = new ScannerConfigurationSettings
+                {
+                    ScannerSettings = new ScannerSettings(),
+                    DocumentSeparationSettings = new DocumentSeparationSettings { SeparationType = SeparationType.SeparatorSheet }
+                };
+
+                Assert.Equal(0, RunScanModule(taskId, "Scanner1", settings));
+                Assert.Contains("documentNumber=&pageCount=1&", crs.Log);
+                Assert.Contains("documentNumber=&pageCount=2&", crs.Log);
+            }
+        }
+
+        [Fact]
         public void RefusesAWrongArgumentCount()
         {
             var process = Process.Start(new ProcessStartInfo(ScanModulePath, "1 2 3 4 5") { UseShellExecute = false, RedirectStandardError = true });
@@ -79,9 +98,9 @@ namespace Taltatec.Vanguard.Scan.Tests
             }
         }
 
-        internal static int RunScanModule(int taskId, string scanner)
+        internal static int RunScanModule(int taskId, string scanner, ScannerConfigurationSettings settings = null)
         {
-            var arguments = taskId + " " + string.Join(" ", new object[] { new ScannerData { Id = 1, Name = scanner }, BarcodeSettings, false, false, false }.Select(Xml));
+            var arguments = taskId + " " + string.Join(" ", new object[] { new ScannerData { Id = 1, Name = scanner }, settings ?? BarcodeSettings, false, false, false }.Select(Xml));
             var process = Process.Start(new ProcessStartInfo(ScanModulePath, arguments) { UseShellExecute = false });
             process.WaitForExit();
             return process.ExitCode;
