@@ -44,6 +44,7 @@ namespace Taltatec.Vanguard.Scan.Tests
             {
                 Pages.Feeder("Scanner1", new[] { Pages.Page("DOC-1"), Pages.Page("DOC-2") }.Concat(Enumerable.Range(0, 18).Select(i => Pages.Page())).ToArray());
                 var taskId = await AddTask(crs, "Scanner1");
+                var acquiredBefore = AcquiredSheets();
                 var scan = Task.Run(() => RunScanModule(taskId, "Scanner1"));
                 CrsStandIn.WaitFor(() => crs.Log.Contains("documentNumber=DOC-1"));
                 using (var client = new System.Net.Http.HttpClient())
@@ -53,6 +54,7 @@ namespace Taltatec.Vanguard.Scan.Tests
 
                 Assert.Equal(0, await scan);
                 Assert.InRange(PageCount(Path.Combine(crs.Output, $"{taskId}_DOC-2.tif")), 1, 15);
+                Assert.Equal(AcquiredSheets() - acquiredBefore, PageCount(Path.Combine(crs.Output, $"{taskId}_DOC-1.tif")) + PageCount(Path.Combine(crs.Output, $"{taskId}_DOC-2.tif")));
                 Assert.Contains($"POST /api/tasks/{taskId}/autostop", crs.Log);
             }
         }
@@ -104,6 +106,13 @@ namespace Taltatec.Vanguard.Scan.Tests
             var process = Process.Start(new ProcessStartInfo(ScanModulePath, arguments) { UseShellExecute = false });
             process.WaitForExit();
             return process.ExitCode;
+        }
+
+        /// <summary>The sheets ScanModule has taken from the feeder so far, as its log tells.</summary>
+        private static int AcquiredSheets()
+        {
+            var log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Taltatec.Vanguard.ScanModule.log");
+            return File.Exists(log) ? File.ReadLines(log).Count(line => line.Contains("Image acquired")) : 0;
         }
 
         internal static int PageCount(string file)

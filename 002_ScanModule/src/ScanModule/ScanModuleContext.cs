@@ -115,7 +115,7 @@ namespace Taltatec.Vanguard.ScanModule
         {
             LegacyLogger.LogDebugMethodStart();
 
-            FinishQueueProcessing();
+            _scanManager_AcquireFinished(sender, e);
 
             LegacyLogger.LogDebugMethodEnd();
         }

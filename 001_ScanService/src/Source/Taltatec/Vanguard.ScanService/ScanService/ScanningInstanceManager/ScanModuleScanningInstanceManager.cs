@@ -27,7 +27,10 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
         {
             get
             {
-                return _scanModuleProcesses.Count;
+                lock (_scanModuleProcesses)
+                {
+                    return _scanModuleProcesses.Count;
+                }
             }
         }
 
@@ -60,11 +63,19 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
                 {
                     onScanningEndAction();
                 }
-                scanModuleProcess.Dispose();
-                _scanModuleProcesses.Remove(task.ScannerTaskId);
+                lock (_scanModuleProcesses)
+                {
+                    scanModuleProcess.Dispose();
+                    _scanModuleProcesses.Remove(task.ScannerTaskId);
+                }
             };
-            scanModuleProcess.Start();
-            _scanModuleProcesses.Add(task.ScannerTaskId, scanModuleProcess);
+
+            // the process may exit before it is added: its Exited handler waits for the lock
+            lock (_scanModuleProcesses)
+            {
+                scanModuleProcess.Start();
+                _scanModuleProcesses.Add(task.ScannerTaskId, scanModuleProcess);
+            }
         }
 
         /// <summary>
@@ -74,7 +85,10 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
         /// <returns>True if the scannerTask has an active scanning process, otherwise false.</returns>
         public bool IsScanningLaunchedForScannerTask(int scannerTaskId)
         {
-            return _scanModuleProcesses.Keys.Contains(scannerTaskId);
+            lock (_scanModuleProcesses)
+            {
+                return _scanModuleProcesses.Keys.Contains(scannerTaskId);
+            }
         }
 
         /// <summary>
@@ -82,7 +96,10 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
         /// </summary>
         public void StopExistingLaunchedScanning()
         {
-            KillProcesses(_scanModuleProcesses.Values.ToArray());
+            lock (_scanModuleProcesses)
+            {
+                KillProcesses(_scanModuleProcesses.Values.ToArray());
+            }
         }
 
         private string BuildXmlString<T>(T scannerSettings)
