@@ -100,14 +100,14 @@ namespace Taltatec.Vanguard.ScanService.Presentation
 
             if (_hasAdminRights && UacHelper.IsProcessElevated)
             {
-                _workingSetCounter = new PerfCounter("Process", "Working Set");
-                _virtualBytesCounter = new PerfCounter("Process", "Virtual Bytes");
-                _threadsCounter = new PerfCounter("Process", "Thread Count");
-                _netClrMemoryCounter = new PerfCounter(".NET CLR Memory", "# Bytes in all Heaps");
-                _cpuCounter = new PerfCounter("Process", "% Processor Time");
+                _workingSetCounter = new PerfCounter(Constants.ProcessCategoryName, Constants.WorkingSetCounterName);
+                _virtualBytesCounter = new PerfCounter(Constants.ProcessCategoryName, Constants.VirtualBytesCounterName);
+                _threadsCounter = new PerfCounter(Constants.ProcessCategoryName, Constants.ThreadCountCounterName);
+                _netClrMemoryCounter = new PerfCounter(Constants.NetClrMemoryCategoryName, Constants.BytesInAllHeapsCounterName);
+                _cpuCounter = new PerfCounter(Constants.ProcessCategoryName, Constants.ProcessorTimeCounterName);
 
-                _totalCpuCounter = new PerfCounter("Process", "% Processor Time", "_Total");
-                _totalMemoryCounter = new PerfCounter("Memory", "Available MBytes", string.Empty);
+                _totalCpuCounter = new PerfCounter(Constants.ProcessCategoryName, Constants.ProcessorTimeCounterName, Constants.Total);
+                _totalMemoryCounter = new PerfCounter(Constants.MemoryCategoryName, Constants.AvailableMBytesCounterName, string.Empty);
             }
 
             _eventAggregator.Subscribe(this);

@@ -43,7 +43,7 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
         public void StartNewScanning(ScannerTaskEntity task, Scanner taskScanner, Action onScanningEndAction)
         {
             Process scanModuleProcess = new Process();
-            scanModuleProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Taltatec.Vanguard.ScanModule.exe");
+            scanModuleProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Constants.ScanModuleName);
             scanModuleProcess.StartInfo.Arguments = task.ScannerTaskId.ToString(CultureInfo.CurrentCulture)
                 + " \"" + BuildXmlString(new ScannerData
                 {
