@@ -79,14 +79,13 @@ namespace Taltatec.Vanguard.ScanService.Presentation
                 var workScanner = SelectedScanner;
                 try
                 {
-                    var scannerToDelete = SelectedScanner;
                     Kernel.Get<ScannerConfigurationHelper>().RemoveScannerConfig(SelectedScanner.Name);
-                    scannerToDelete.Id = Scanners.First(scanner => scanner.Name.Equals(workScanner.Name)).Id;
+                    workScanner.Id = Scanners.First(scanner => scanner.Name.Equals(workScanner.Name)).Id;
                     Scanners.Remove(workScanner);
                     ConnectedScanners.Add(workScanner);
-                    await UnregisterScannerOnCrs(scannerToDelete);
+                    await UnregisterScannerOnCrs(workScanner);
                     await Kernel.Get<IApiManager>()
-                        .UpdateScanningStatuses(scannerToDelete.Id, ScannerStatus.Disabled);
+                        .UpdateScanningStatuses(workScanner.Id, ScannerStatus.Disabled);
                 }
                 catch (Exception ex)
                 {

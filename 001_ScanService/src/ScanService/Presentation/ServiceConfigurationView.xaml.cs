@@ -13,14 +13,14 @@ namespace Taltatec.Vanguard.ScanService.Presentation
                 var closable = DataContext as IClosable;
                 if (closable != null)
                 {
-                    closable.CloseRequest += CloseServiceCongigurationView;
+                    closable.CloseRequest += CloseServiceConfigurationView;
                 }
             };
 
             InitializeComponent();
         }
 
-        private void CloseServiceCongigurationView(object sender, EventArgs args)
+        private void CloseServiceConfigurationView(object sender, EventArgs args)
         {
             Close();
         }
