@@ -25,10 +25,7 @@ using Timer = System.Threading.Timer;
 
 namespace Taltatec.Vanguard.ScanModule
 {
-    using System.Collections.Generic;
     using System.Diagnostics;
-
-    using Taltatec.Vanguard.ScanCommon.Helpers;
 
     internal class ScanModuleContext : ApplicationContext
     {
@@ -71,25 +68,25 @@ namespace Taltatec.Vanguard.ScanModule
 
             var taskId = Convert.ToInt32(args[TaskId_IndexInPassedParams]);
 
-            var scanner = new XmlSerializer(typeof (ScannerData));
+            var serializer = new XmlSerializer(typeof (ScannerData));
             var stream = new MemoryStream(Encoding.UTF8.GetBytes(args[Scanner_IndexInPassedParams]));
-            _scanner = (ScannerData)scanner.Deserialize(stream);
+            _scanner = (ScannerData)serializer.Deserialize(stream);
 
-            scanner = new XmlSerializer(typeof(ScannerConfigurationSettings));
+            serializer = new XmlSerializer(typeof(ScannerConfigurationSettings));
             stream = new MemoryStream(Encoding.UTF8.GetBytes(args[ScanSettings_IndexInPassedParams]));
-            _scanSettings = (ScannerConfigurationSettings)scanner.Deserialize(stream);
+            _scanSettings = (ScannerConfigurationSettings)serializer.Deserialize(stream);
 
-            scanner = new XmlSerializer(typeof (bool));
+            serializer = new XmlSerializer(typeof (bool));
             stream = new MemoryStream(Encoding.UTF8.GetBytes(args[IsInsertAction_IndexInPassedParams]));
-            _isInsertAction = (bool) scanner.Deserialize(stream); 
+            _isInsertAction = (bool) serializer.Deserialize(stream); 
             stream = new MemoryStream(Encoding.UTF8.GetBytes(args[IsAttachment_IndexInPassedParams]));
-            _isAttachment = (bool) scanner.Deserialize(stream);
+            _isAttachment = (bool) serializer.Deserialize(stream);
             stream = new MemoryStream(Encoding.UTF8.GetBytes(args[IsAdminSuspend_IndexInPassedParams]));
-            _isAdminSuspend = (bool) scanner.Deserialize(stream);
+            _isAdminSuspend = (bool) serializer.Deserialize(stream);
             var separator = _scanSettings.DocumentSeparationSettings.SeparationType;
              _kernel = kernel;
 
-            _api = _kernel.Get<Taltatec.Vanguard.ScanCommon.ApiManager.IApiManager>();
+            _api = _kernel.Get<IApiManager>();
             _scanManager = _kernel.Get<IScanManager>();
             _separatorRecognizer = _kernel.Get<ISeparatorRecognizer>();
             _imagePostProcessor = _kernel.Get<IImagePostProcessor>();
@@ -230,7 +227,7 @@ namespace Taltatec.Vanguard.ScanModule
 
         private void OnStopScanTimedEvent(object state)
         {
-            if (IsCancellScanRequested())
+            if (IsCancelScanRequested())
             {
                 CancelScanning();
             }
@@ -278,13 +275,13 @@ namespace Taltatec.Vanguard.ScanModule
 
             if (image != null)
             {
-                var _docImage = _currentJob.GetCurrentDocImage();
-                if (_docImage == null)
+                var docImage = _currentJob.GetCurrentDocImage();
+                if (docImage == null)
                 {
-                    _docImage = _currentJob.CreateNewDocImage(string.Empty);
+                    docImage = _currentJob.CreateNewDocImage(string.Empty);
                 }
 
-                _docImage.PagesCollection.Add(image);
+                docImage.PagesCollection.Add(image);
             }
             timer.Stop();
             LegacyLogger.LogDebugMethodTime(timer.ElapsedMilliseconds);
@@ -329,7 +326,7 @@ namespace Taltatec.Vanguard.ScanModule
                     }
                 }
 
-                CancellScanIfRequested();
+                CancelScanIfRequested();
             }
             catch (Exception ex)
             {
@@ -449,14 +446,14 @@ namespace Taltatec.Vanguard.ScanModule
             }
         }
 
-        private bool IsCancellScanRequested()
+        private bool IsCancelScanRequested()
         {
             return _scannerTaskManager.Status == ScannerTaskStatus.CancelRequested;
         }
 
-        private void CancellScanIfRequested()
+        private void CancelScanIfRequested()
         {
-            if (IsCancellScanRequested())
+            if (IsCancelScanRequested())
             {
                 _scanManager.CancelScan();
             }

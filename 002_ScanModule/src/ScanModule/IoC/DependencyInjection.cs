@@ -1,4 +1,3 @@
-using Taltatec.Vanguard.ScanModule.IoC;
 using Taltatec.Vanguard.ScanCommon.ApiManager;
 using Taltatec.Vanguard.ScanCommon.Helpers;
 using Taltatec.Vanguard.ScanCommon.ScannerTaskManager;
@@ -46,7 +45,7 @@ namespace Taltatec.Vanguard.ScanModule.IoC
             Kernel.Bind<INativeApi>().To<WinApiHelper>();
 
 
-            Taltatec.Vanguard.Infrastructure.ServiceProvider.SetContainer(Kernel);
+            ServiceProvider.SetContainer(Kernel);
         }
 
         /// <summary>
