@@ -59,7 +59,7 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
 
             scanModuleProcess.Exited += (sender, args) =>
             {
-                if(((Process)sender).ExitCode != 0)
+                if(scanModuleProcess.ExitCode != 0)
                 {
                     onScanningEndAction();
                 }
@@ -102,15 +102,15 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
             }
         }
 
-        private string BuildXmlString<T>(T scannerSettings)
+        private string BuildXmlString<T>(T value)
         {
             var xmlWriterSetting = new XmlWriterSettings { Indent = false, NewLineHandling = NewLineHandling.None, OmitXmlDeclaration = true };
             var stringWriter = new StringWriter();
             var xmlWriter = XmlWriter.Create(stringWriter, xmlWriterSetting);
             var xmlNS = new XmlSerializerNamespaces();
             xmlNS.Add(string.Empty, string.Empty);
-            var scannerXml = new XmlSerializer(typeof(T));
-            scannerXml.Serialize(xmlWriter, scannerSettings, xmlNS);
+            var serializer = new XmlSerializer(typeof(T));
+            serializer.Serialize(xmlWriter, value, xmlNS);
             // escape for use inside a quoted command-line argument
             var escaped = Regex.Replace(stringWriter.ToString(), @"(\\*)""", @"$1$1\""");
             return Regex.Replace(escaped, @"(\\+)$", "$1$1");
