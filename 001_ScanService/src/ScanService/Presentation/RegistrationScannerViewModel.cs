@@ -64,6 +64,11 @@ namespace Taltatec.Vanguard.ScanService.Presentation
                 catch (Exception ex)
                 {
                     Kernel.Get<ScannerConfigurationHelper>().RemoveScannerConfig(workScanner.Name);
+                    if (Scanners.Remove(workScanner))
+                    {
+                        ConnectedScanners.Add(workScanner);
+                    }
+
                     ShowErrorMessage(ex.Message + "\nPlease check connection to the server.");
                     LegacyLogger.LogError(ex.ToString());
                 }
@@ -77,6 +82,7 @@ namespace Taltatec.Vanguard.ScanService.Presentation
             if (SelectedScanner != null)
             {
                 var workScanner = SelectedScanner;
+                var unregisteredOnCrs = false;
                 try
                 {
                     Kernel.Get<ScannerConfigurationHelper>().RemoveScannerConfig(SelectedScanner.Name);
@@ -84,14 +90,19 @@ namespace Taltatec.Vanguard.ScanService.Presentation
                     Scanners.Remove(workScanner);
                     ConnectedScanners.Add(workScanner);
                     await UnregisterScannerOnCrs(workScanner);
+                    unregisteredOnCrs = true;
                     await Kernel.Get<IApiManager>()
                         .UpdateScanningStatuses(workScanner.Id, ScannerStatus.Disabled);
                 }
                 catch (Exception ex)
                 {
-                    Kernel.Get<ScannerConfigurationHelper>().AddScannerConfig(workScanner);
-                    Scanners.Add(workScanner);
-                    ConnectedScanners.Remove(workScanner);
+                    if (!unregisteredOnCrs)
+                    {
+                        Kernel.Get<ScannerConfigurationHelper>().AddScannerConfig(workScanner);
+                        Scanners.Add(workScanner);
+                        ConnectedScanners.Remove(workScanner);
+                    }
+
                     ShowErrorMessage(ex.Message + "\nPlease check connection to the server.");
                     LegacyLogger.LogError(ex.ToString());
                 }

@@ -122,17 +122,17 @@ namespace Taltatec.Vanguard.ScanService.ScanningInstanceManager {
         /// <param name="processes">The processes collection.</param>
         private void KillProcesses(Process[] processes)
         {
-            try
+            foreach (var p in processes)
             {
-                foreach (var p in processes)
+                try
                 {
                     p.Kill();
                     LegacyLogger.LogDebug("Process with name: {0} was killed", p.ProcessName);
                 }
-            }
-            catch (Win32Exception ex)
-            {
-                LegacyLogger.LogError("Couldn't kill process", ex);
+                catch (Win32Exception ex)
+                {
+                    LegacyLogger.LogError("Couldn't kill process", ex);
+                }
             }
         }
 

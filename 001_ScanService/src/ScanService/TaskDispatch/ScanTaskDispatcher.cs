@@ -124,10 +124,17 @@ namespace Taltatec.Vanguard.ScanService.TaskDispatch
             {
                 _scanningInstanceManager.StartNewScanning(task, taskScanner, () =>
                 {
-                    _api.UpdateScanningStatuses(taskScanner.Id, ScannerStatus.Ready, task.ScannerTaskId, (task.ScannerTaskConfiguration.IsAdminSuspend && task.ScannerTaskConfiguration.IsInsertAction) ? ScannerTaskStatus.AdminSuspended : ScannerTaskStatus.Completed, null, ScannerBatchStatus.Complete);
+                    try
+                    {
+                        _api.UpdateScanningStatuses(taskScanner.Id, ScannerStatus.Ready, task.ScannerTaskId, (task.ScannerTaskConfiguration.IsAdminSuspend && task.ScannerTaskConfiguration.IsInsertAction) ? ScannerTaskStatus.AdminSuspended : ScannerTaskStatus.Completed, null, ScannerBatchStatus.Complete);
 
-                    // after task complete we should remove batches and pages without sync on server
-                    _api.NotifyAboutAutoStopScan(task.ScannerTaskId);
+                        // after task complete we should remove batches and pages without sync on server
+                        _api.NotifyAboutAutoStopScan(task.ScannerTaskId);
+                    }
+                    catch (Exception e)
+                    {
+                        LegacyLogger.LogError(e);
+                    }
                 });
             }
         }

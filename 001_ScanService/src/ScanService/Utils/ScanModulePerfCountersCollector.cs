@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 namespace Taltatec.Vanguard.ScanService.Utils
 {
     /// <summary>
@@ -18,7 +20,13 @@ namespace Taltatec.Vanguard.ScanService.Utils
                 + $"CPU: {_cpuCounter.GetValue() / System.Environment.ProcessorCount:F}%";
         }
 
-        private static float Value(string category, string counter) => new PerfCounter(category, counter, Constants.ScanModuleNameWithoutExt).GetValue();
+        private static float Value(string category, string counter)
+        {
+            using (var performanceCounter = new PerformanceCounter(category, counter, Constants.ScanModuleNameWithoutExt, true))
+            {
+                return performanceCounter.NextValue();
+            }
+        }
 
         private static string Megabytes(string category, string counter) => PerfCounterValueConverter.ToMegabytesInText(Value(category, counter));
     }
