@@ -271,7 +271,7 @@ namespace Taltatec.Vanguard.ScanModule
         private void ProcessPage(Bitmap image)
         {
             LegacyLogger.LogDebugMethodStart();
-            var timer = new Stopwatch();
+            var timer = Stopwatch.StartNew();
 
             if (image != null)
             {
@@ -330,7 +330,8 @@ namespace Taltatec.Vanguard.ScanModule
             }
             catch (Exception ex)
             {
-                LegacyLogger.LogDebug("Error in _scanManager_ImageAcquired event handler. Message: {0}", ex.Message);
+                LegacyLogger.LogError("Error in _scanManager_ImageAcquired event handler.", ex);
+                Environment.Exit(1);
             }
 
             LegacyLogger.LogDebugMethodEnd();
